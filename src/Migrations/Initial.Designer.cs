@@ -10,6 +10,8 @@ using IxvoLio.LowCodeService.EntityFrameworkCore;
 
 namespace IxvoLio.LowCodeService.Migrations
 {
+    [DbContext(typeof(LowCodeServiceDbContext))]
+    [Migration("20260801000000_Initial")]
     partial class Initial
     {
     }
