@@ -28,7 +28,7 @@ public class Program
             var exceptionName = ex.GetType().Name;
             // The host uses this exception to stop itself on purpose, so it is rethrown rather
             // than logged as a crash. It is matched by name so no reference to its type is needed.
-            if (exceptionName.Equals("StopTheHostException", StringComparison.Ordinal))
+            if (exceptionName.Equals("HostAbortedException", StringComparison.Ordinal))
             {
                 throw;
             }

@@ -53,6 +53,14 @@ public class LowCodeServiceTests(ServiceFixture service) : IClassFixture<Service
     }
 
     [Fact]
+    public async Task Design_time_factory_sees_Initial_as_applied()
+    {
+        using var context = new LowCodeServiceDbContextFactory().CreateDbContext([]);
+        Assert.Contains("20260801000000_Initial", context.Database.GetMigrations());
+        Assert.Contains("20260801000000_Initial", await context.Database.GetAppliedMigrationsAsync());
+    }
+
+    [Fact]
     public async Task Home_redirects_to_swagger()
     {
         var response = await service.Client.GetAsync("/");
