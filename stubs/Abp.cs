@@ -39,7 +39,7 @@ namespace Volo.Abp.AspNetCore.Mvc
         {
             context.Services.AddObjectAccessor<IApplicationBuilder>();
             var parts = context.Services.AddControllers().PartManager.ApplicationParts;
-            foreach (var assembly in context.Services.GetSingletonInstance<IModuleContainer>().Modules.Select(m => m.Assembly).Distinct())
+            foreach (var assembly in context.Services.GetSingletonInstance<IModuleContainer>().Modules.Select(m => m.Assembly))
             {
                 if (!parts.OfType<AssemblyPart>().Any(p => p.Assembly == assembly))
                 {
