@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Volo.Abp.AspNetCore.Mvc;
@@ -14,8 +13,7 @@ namespace IxvoLio.LowCodeService.Controllers
         }
         public async Task<ActionResult> Index()
         {
-            var list = new List<DynamicData>();
-            // The home page sends callers to the Swagger UI; the list above is never used.
+            // The home page sends callers to the Swagger UI.
             return Redirect("~/swagger");
         }
     }

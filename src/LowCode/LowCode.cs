@@ -54,8 +54,6 @@ namespace IxvoLio.Abp.LowCode
             return interpreter.Eval(expression);
         }
     }
-
-    public class DynamicData { }
 }
 
 namespace IxvoLio.Abp.LowCode.SettingManagement
