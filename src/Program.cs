@@ -25,10 +25,9 @@ public class Program
         }
         catch (Exception ex)
         {
-            var exceptionName = ex.GetType().Name;
             // The host uses this exception to stop itself on purpose, so it is rethrown rather
             // than logged as a crash. It is matched by name so no reference to its type is needed.
-            if (exceptionName.Equals("HostAbortedException", StringComparison.Ordinal))
+            if (ex.GetType().Name.Equals("HostAbortedException", StringComparison.Ordinal))
             {
                 throw;
             }

@@ -19,7 +19,7 @@ public class LowCodeServiceDbContext : LowCodeDbContext
     {
     }
 
-    protected override void OnModelCreating(Microsoft.EntityFrameworkCore.ModelBuilder builder)
+    protected override void OnModelCreating(ModelBuilder builder)
     {
         // Base configuration runs first so that ConfigureLowCode applies on top of it.
         base.OnModelCreating(builder);
