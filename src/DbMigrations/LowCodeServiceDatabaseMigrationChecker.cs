@@ -1,13 +1,10 @@
 using System;
-using Volo.Abp.DependencyInjection;
 using Volo.Abp.EventBus.Distributed;
-using IxvoLio.Shared.Hosting.Microservices.DbMigrations;
 using IxvoLio.Shared.Hosting.Microservices.DbMigrations.EfCore;
 using Volo.Abp.Uow;
 using IxvoLio.LowCodeService.EntityFrameworkCore;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.DistributedLocking;
-using Microsoft.Extensions.Logging;
 
 namespace IxvoLio.LowCodeService.DbMigrations
 {

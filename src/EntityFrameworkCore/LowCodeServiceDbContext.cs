@@ -1,8 +1,5 @@
-using DynamicExpresso.Exceptions;
 using Microsoft.EntityFrameworkCore;
-using SqlSugar;
 using Volo.Abp.Data;
-using IxvoLio.Abp.LowCode;
 using IxvoLio.Abp.LowCode.EntityFrameworkCore;
 
 namespace IxvoLio.LowCodeService.EntityFrameworkCore;

@@ -1,23 +1,7 @@
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Mvc;
-using Volo.Abp.AspNetCore.Mvc;
 using IxvoLio.Abp.LowCode.Etos;
-using IxvoLio.Abp.LowCode;
-using SqlSugar;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.EventBus.Distributed;
-using IxvoLio.Abp.LowCode.EntityFrameworkCore;
-using IxvoLio.LowCodeService.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore;
-using IxvoLio.Shared.Hosting.Microservices.DbMigrations.EfCore;
-using Volo.Abp.Uow;
-using Volo.Abp.MultiTenancy;
-using Volo.Abp.DistributedLocking;
-using Volo.Abp.Data;
-using Pomelo.EntityFrameworkCore.MySql.Infrastructure;
-using Microsoft.EntityFrameworkCore.Design;
-using Microsoft.Extensions.Configuration;
-using IxvoLio.LowCodeService.Controllers;
 
 namespace IxvoLio.LowCodeService.Handles
 {

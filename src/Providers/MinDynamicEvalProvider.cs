@@ -1,9 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using DynamicExpresso;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.Options;
-using Volo.Abp;
 using Volo.Abp.DependencyInjection;
 using IxvoLio.Abp.LowCode;
 
